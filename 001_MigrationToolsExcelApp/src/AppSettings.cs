@@ -12,4 +12,8 @@ public class AppSettings
     /// When true, a device with the same system address is deleted first.
     /// </summary>
     public bool RewriteDevicesIfSystemAddressInUse { get; set; }
+    /// <summary>
+    /// The worksheet that is read.
+    /// </summary>
+    public string SheetName { get; set; } = "Devices";
 }

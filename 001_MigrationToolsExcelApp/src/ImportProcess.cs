@@ -50,7 +50,7 @@ public class ImportProcess
                 }
                 
                 var result = reader.AsDataSet();
-                var rows = result.Tables["Devices"].Rows;
+                var rows = result.Tables[_settings.SheetName].Rows;
                 _progressBarWrapper.Minimum = 0;
                 _progressBarWrapper.Maximum = rows.Count-1;
                 // Row 0 is skipped as a header, so the bar runs from 0 to rows.Count-1, one step
