@@ -91,7 +91,7 @@ public class ImportProcessTests
     }
 
     [Theory]
-    [InlineData(DialogResult.Yes, new[] { "SN4", "SN6" })]
+    [InlineData(DialogResult.Yes, new[] { "SN4", "6" })]
     [InlineData(DialogResult.No, new[] { "SN4" })]
     public async Task BadRowAsksWhetherToGoOn(DialogResult answer, string[] saved)
     {
@@ -102,5 +102,20 @@ public class ImportProcessTests
 
         Assert.Equal(1, dialog.Calls);
         Assert.Equal(saved, (await Devices(settings)).Select(x => x.Split(' ')[0]));
+    }
+
+    [Fact]
+    public async Task FailedSaveLeavesLaterRowsToSave()
+    {
+        var settings = await NewDatabase("failed_save");
+        settings.SheetName = "BadRows";
+        await Run(settings);
+        await using (var db = Open(settings))
+            await db.Database.ExecuteSqlRawAsync("""CREATE UNIQUE INDEX ON "Devices" ("SerialNumber")""");
+        var dialog = new Dialog(DialogResult.Yes);
+        await Run(settings, dialog: dialog);
+
+        Assert.Equal(2, dialog.Calls);
+        Assert.Equal(["SN4", "6"], (await Devices(settings)).Select(x => x.Split(' ')[0]));
     }
 }

@@ -60,8 +60,8 @@ public class ImportProcess
                     try
                     {
                         var row = rows[i];
-                        string deviceType = (string)(row[0]);
-                        string serialNumber = (string)(row[1]);
+                        string deviceType = row[0] is double ? row[0].ToString() : (string)(row[0]);
+                        string serialNumber = row[1] is double ? row[1].ToString() : (string)(row[1]);
                         string[] addressItems = row[4].ToString().Split('.');
                         byte[] addrArr = addressItems
                             .Select(x => byte.Parse(x))
@@ -124,8 +124,10 @@ public class ImportProcess
                     }
                     catch (Exception e)
                     {
-                        // A failed row leaves the bar where it was; any answer but Yes stops the
+                        // A failed row leaves the bar where it was and its unsaved changes are
+                        // dropped, so later rows don't retry them; any answer but Yes stops the
                         // loop, while rows already saved stay saved.
+                        dbContext.ChangeTracker.Clear();
                         if (await _dialogProvider.CreateDialog($"Exception while adding device!\n: {e}\nContiniue?", $"Error!") != IDialogProvider.DialogResult.Yes)
                         {
                             break;
