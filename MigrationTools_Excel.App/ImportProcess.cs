@@ -27,7 +27,7 @@ public class ImportProcess
     
     public async Task Run(Stream file)
     {
-        using var reader = ExcelReaderFactory.CreateReader(file);
+        using (var reader = ExcelReaderFactory.CreateReader(file))
         {
             try
             {
@@ -82,7 +82,7 @@ public class ImportProcess
                             // A missing type is saved at once so that its generated ID exists
                             // before the device references it.
                             deviceTypeDb.ATID =
-                                (uint)(dbContext.DeviceTypes.Any() ? dbContext.DeviceTypes.Max(x => x.ATID) + 1 : 1);
+                                dbContext.DeviceTypes.Any() ? dbContext.DeviceTypes.Max(x => x.ATID) + 1 : 1;
                             await dbContext.DeviceTypes.AddAsync(deviceTypeDb);
                             await dbContext.SaveChangesAsync();
                         }
@@ -90,11 +90,10 @@ public class ImportProcess
                         // The device goes into the group with the lowest ID, or into no group when
                         // none exists.
                         var defaultGroup = await dbContext.Groups.OrderBy(x => x.ID).FirstOrDefaultAsync();
-                        List<DevicesGroups> devGr = new List<DevicesGroups>();
                         var deviceInDb = new Device()
                         {
                             DeviceTypeID = deviceTypeDb.ID,
-                            ATID = (uint)(dbContext.Devices.Any() ? dbContext.Devices.Max(x => x.ATID) + 1 : 1),
+                            ATID = dbContext.Devices.Any() ? dbContext.Devices.Max(x => x.ATID) + 1 : 1,
                             SystemAddress = systemAddress,
                             DirectAccessPort = daPort,
                             SerialNumber = serialNumber,
@@ -102,8 +101,7 @@ public class ImportProcess
                         };
                         if (defaultGroup != null)
                         {
-                            devGr.Add(new DevicesGroups() { GroupID = defaultGroup.ID });
-                            deviceInDb.DeviceGroups = devGr;
+                            deviceInDb.DeviceGroups = new List<DevicesGroups> { new DevicesGroups() { GroupID = defaultGroup.ID } };
                         }
 
                         if (_settings.RewriteDevicesIfSystemAddressInUse)
@@ -128,7 +126,7 @@ public class ImportProcess
                         // dropped, so later rows don't retry them; any answer but Yes stops the
                         // loop, while rows already saved stay saved.
                         dbContext.ChangeTracker.Clear();
-                        if (await _dialogProvider.CreateDialog($"Exception while adding device!\n: {e}\nContiniue?", $"Error!") != IDialogProvider.DialogResult.Yes)
+                        if (await _dialogProvider.CreateDialog($"Exception while adding device!\n: {e}\nContiniue?", "Error!") != IDialogProvider.DialogResult.Yes)
                         {
                             break;
                         }
